@@ -8,13 +8,14 @@ public class SettingsServiceTests
     [Fact]
     public void SavedLanguageLoadsBackAndACorruptFileLoadsAsNone()
     {
-        using var appData = new TempLocalAppData();
+        using var env = new TestEnvironment();
+        var appFolder = env.UseLocalAppData();
         Assert.Null(SettingsService.LoadLanguage());
 
         SettingsService.SaveLanguage("zh-Hans");
         Assert.Equal("zh-Hans", SettingsService.LoadLanguage());
 
-        File.WriteAllText(Path.Combine(appData.AppFolder, "settings.json"), "{ not json");
+        File.WriteAllText(Path.Combine(appFolder, "settings.json"), "{ not json");
         Assert.Null(SettingsService.LoadLanguage());
     }
 }
