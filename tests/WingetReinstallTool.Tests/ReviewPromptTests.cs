@@ -35,6 +35,26 @@ public class ReviewPromptTests
     }
 
     [Fact]
+    public async Task SavedSnoozeLoadsBackAndStillWaitsNinetyDays()
+    {
+        using var env = new TestEnvironment();
+        var appFolder = env.UseLocalAppData();
+        await new ReviewPromptStore().SaveAsync(new ReviewPromptState { HasGeneratedRestoreScript = true, LastPromptedAt = Now });
+
+        var loaded = new ReviewPromptStore().Load();
+
+        Assert.False(ReviewPromptEligibility.ShouldShow(loaded, false, Now.AddDays(89)));
+        Assert.True(ReviewPromptEligibility.ShouldShow(loaded, false, Now.AddDays(90)));
+
+        foreach (var file in Directory.GetFiles(appFolder))
+        {
+            File.WriteAllText(file, "{ corrupt");
+        }
+
+        Assert.False(new ReviewPromptStore().Load().HasGeneratedRestoreScript);
+    }
+
+    [Fact]
     public void StoreInstallsRateInTheStoreAndAllOthersOnVector()
     {
         Assert.Equal(ReviewDestination.MicrosoftStore, ReviewDestinationResolver.Resolve(true));
