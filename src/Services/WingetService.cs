@@ -58,7 +58,7 @@ public class WingetService
     /// Returns null when the output holds no table. Columns are found by where the header's titles
     /// start, counted in display cells, since the titles are localized and winget pads by width.
     /// </summary>
-    internal static ScanResult? ParseList(string output, bool includeMsStore)
+    private static ScanResult? ParseList(string output, bool includeMsStore)
     {
         var lines = VisibleLines(output);
         var dashes = lines.FindIndex(line => line.Trim() is { Length: > 0 } text && text.All(c => c == '-'));
