@@ -10,12 +10,7 @@ namespace WingetReinstallTool.Services;
 /// </summary>
 public class ReviewPromptStore
 {
-    private static string StatePath =>
-        Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
-            "App-Re",
-            "review-prompt.json"
-        );
+    private static string StatePath => Path.Combine(SettingsService.AppDataFolder, "review-prompt.json");
 
     /// <summary>
     /// A missing or unreadable file gives a new state, as on a first run.

@@ -11,15 +11,19 @@ public static class SettingsService
     }
 
     /// <summary>
+    /// The app's "App-Re" folder under local app data, also used by ReviewPromptStore.
+    /// </summary>
+    internal static string AppDataFolder =>
+        Path.Combine(
+            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
+            "App-Re"
+        );
+
+    /// <summary>
     /// Settings live in an "App-Re" folder under local app data, and the path is rebuilt on every
     /// access.
     /// </summary>
-    private static string SettingsPath =>
-        Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
-            "App-Re",
-            "settings.json"
-        );
+    private static string SettingsPath => Path.Combine(AppDataFolder, "settings.json");
 
     public static string? LoadLanguage()
     {
