@@ -52,10 +52,12 @@ public sealed partial class MainWindow : Window
         FeedbackButton.IsEnabled = false;
         try
         {
-            var typePanel = new ComboBox { HorizontalAlignment = HorizontalAlignment.Stretch, SelectedIndex = 0 };
+            var typePanel = new ComboBox { HorizontalAlignment = HorizontalAlignment.Stretch };
             typePanel.Items.Add(new ComboBoxItem { Content = FeedbackText("Problem"), Tag = "problem" });
             typePanel.Items.Add(new ComboBoxItem { Content = FeedbackText("Suggestion"), Tag = "suggestion" });
             typePanel.Items.Add(new ComboBoxItem { Content = FeedbackText("Other"), Tag = "other" });
+            // The first item is selected only once the items exist, so Send always finds a selection.
+            typePanel.SelectedIndex = 0;
             var messageBox = new TextBox
             {
                 AcceptsReturn = true,
@@ -608,22 +610,32 @@ public sealed partial class MainWindow : Window
         var baseName = Path.GetFileNameWithoutExtension(file.Path);
         var writtenFiles = new List<string>();
 
-        if (wantsPs1)
+        // A folder that can't be written, a full disk or a locked file is reported in the status
+        // line instead of escaping this async void handler and ending the app.
+        try
         {
-            var ps1Path = Path.Combine(directory, $"{baseName}.ps1");
-            // The UTF-8 BOM is written so Windows PowerShell reads non-ASCII app names as UTF-8
-            // instead of the legacy code page.
-            await File.WriteAllTextAsync(ps1Path, ScriptGenerator.Generate(selectedApps), new UTF8Encoding(true));
-            writtenFiles.Add(Path.GetFileName(ps1Path));
-        }
+            if (wantsPs1)
+            {
+                var ps1Path = Path.Combine(directory, $"{baseName}.ps1");
+                // The UTF-8 BOM is written so Windows PowerShell reads non-ASCII app names as UTF-8
+                // instead of the legacy code page.
+                await File.WriteAllTextAsync(ps1Path, ScriptGenerator.Generate(selectedApps), new UTF8Encoding(true));
+                writtenFiles.Add(Path.GetFileName(ps1Path));
+            }
 
-        if (wantsBat)
+            if (wantsBat)
+            {
+                var batPath = Path.Combine(directory, $"{baseName}.bat");
+                // The batch file uses the generator's own encoding, not the BOM'd UTF-8 used for the
+                // .ps1.
+                await File.WriteAllTextAsync(batPath, ScriptGenerator.GenerateBat(selectedApps), ScriptGenerator.BatFileEncoding);
+                writtenFiles.Add(Path.GetFileName(batPath));
+            }
+        }
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
         {
-            var batPath = Path.Combine(directory, $"{baseName}.bat");
-            // The batch file uses the generator's own encoding, not the BOM'd UTF-8 used for the
-            // .ps1.
-            await File.WriteAllTextAsync(batPath, ScriptGenerator.GenerateBat(selectedApps), ScriptGenerator.BatFileEncoding);
-            writtenFiles.Add(Path.GetFileName(batPath));
+            StatusTextBlock.Text = LocalizationService.Format("ErrorOccurred", ex.Message);
+            return;
         }
 
         StatusTextBlock.Text = LocalizationService.Format(
