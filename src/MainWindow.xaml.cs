@@ -52,12 +52,12 @@ public sealed partial class MainWindow : Window
         FeedbackButton.IsEnabled = false;
         try
         {
-            var typePanel = new ComboBox { HorizontalAlignment = HorizontalAlignment.Stretch };
-            typePanel.Items.Add(new ComboBoxItem { Content = FeedbackText("Problem"), Tag = "problem" });
-            typePanel.Items.Add(new ComboBoxItem { Content = FeedbackText("Suggestion"), Tag = "suggestion" });
-            typePanel.Items.Add(new ComboBoxItem { Content = FeedbackText("Other"), Tag = "other" });
+            var typeComboBox = new ComboBox { HorizontalAlignment = HorizontalAlignment.Stretch };
+            typeComboBox.Items.Add(new ComboBoxItem { Content = FeedbackText("Problem"), Tag = "problem" });
+            typeComboBox.Items.Add(new ComboBoxItem { Content = FeedbackText("Suggestion"), Tag = "suggestion" });
+            typeComboBox.Items.Add(new ComboBoxItem { Content = FeedbackText("Other"), Tag = "other" });
             // The first item is selected only once the items exist, so Send always finds a selection.
-            typePanel.SelectedIndex = 0;
+            typeComboBox.SelectedIndex = 0;
             var messageBox = new TextBox
             {
                 AcceptsReturn = true,
@@ -69,7 +69,7 @@ public sealed partial class MainWindow : Window
             };
             var panel = new StackPanel { Spacing = 10 };
             panel.Children.Add(new TextBlock { Text = FeedbackText("Type"), FontWeight = FontWeights.SemiBold });
-            panel.Children.Add(typePanel);
+            panel.Children.Add(typeComboBox);
             panel.Children.Add(new TextBlock { Text = FeedbackText("Message"), FontWeight = FontWeights.SemiBold, Margin = new Thickness(0, 4, 0, 0) });
             panel.Children.Add(messageBox);
             panel.Children.Add(new TextBlock { Text = FeedbackText("Privacy"), TextWrapping = TextWrapping.Wrap, Opacity = 0.7, FontSize = 12 });
@@ -98,7 +98,7 @@ public sealed partial class MainWindow : Window
                 return;
             }
             // The fallback to "other" applies only if an item has no string Tag.
-            var type = ((ComboBoxItem)typePanel.SelectedItem).Tag as string ?? "other";
+            var type = ((ComboBoxItem)typeComboBox.SelectedItem).Tag as string ?? "other";
             // Any failure from the send, of any kind, is shown as one generic "could not send"
             // message.
             try
