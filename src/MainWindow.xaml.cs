@@ -20,8 +20,6 @@ using Windows.Storage.Pickers;
 using Window = Microsoft.UI.Xaml.Window;
 using WingetReinstallTool.Models;
 using WingetReinstallTool.Services;
-using FeedbackService = WingetReinstallTool.Services.FeedbackService;
-using WingetService = WingetReinstallTool.Services.WingetService;
 namespace WingetReinstallTool;
 public sealed partial class MainWindow : Window
 {
